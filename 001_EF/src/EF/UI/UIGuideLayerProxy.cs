@@ -1,0 +1,11 @@
+using EF.Templete;
+
+namespace EF.UI {
+    /// <summary>
+    /// Proxy type for the guide layer.
+    /// </summary>
+    public class UIGuideLayerProxy : UIProxy {
+
+        public static readonly UIOverLayerProxy Instance = new UIOverLayerProxy();
+    }
+}

@@ -1,0 +1,7 @@
+using EF.Templete;
+using UnityEngine;
+
+public class ThreadProxy : Singleton<ThreadProxy>
+{
+
+}
