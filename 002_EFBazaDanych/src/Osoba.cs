@@ -85,6 +85,10 @@ namespace EF.BazaDanych {
         public DbSet<Osoba> Osoby { get; set; }
         public DbSet<Adres> Adresy { get; set; }
 
+        public BazaDanychOsóbDbContext() {
+            Database.EnsureCreated();
+        }
+
         /// <summary>
         /// Relative path: the database file is resolved against the process working directory.
         /// </summary>
