@@ -358,7 +358,7 @@ namespace EF.Version
 
                     };
 
-                    HttpLoader.Instance.HttpGetAsync(dirInfo ,5 , 3 ,  cb );
+                    HttpLoader.Instance.HttpGetAsync(dirInfo ,5 , 3 ,  cb, null);
 
                 }
 

@@ -1,4 +1,4 @@
-namespace WELTERIX.Loader {
+namespace EF.Loader {
     using System.Collections;
     using Event;
     using Templete;

@@ -1,4 +1,4 @@
-namespace WELTERIX.Loader {
+namespace EF.Loader {
     using Event;
     using Templete;
     using System.IO;

@@ -1,4 +1,4 @@
-namespace WELTERIX.Loader {
+namespace EF.Loader {
     using System.Collections.Generic;
     using UnityEngine;
     using Event;

@@ -1,4 +1,4 @@
-namespace WELTERIX.Loader {
+namespace EF.Loader {
     using Templete;
     using System.Threading;
     public class ThreadProxy :Singleton<ThreadProxy>

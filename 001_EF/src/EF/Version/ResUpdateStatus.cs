@@ -1,0 +1,10 @@
+namespace EF.Version
+{
+    public enum ResUpdateStatus
+    {
+        None,
+        CopyData,
+        Download,
+        Complete
+    }
+}
