@@ -29,10 +29,10 @@ namespace EF.Loader {
             if (isDisposed) return;
             // The retry budget resets with each Load call.
             currTry = tryCount;
-            if (UnityWebRequestCache.Instance.ContainsObject(dirInfo.path)) {
+            if (UnityWebRequestCache.Instance.ContainsObject(dirInfo.GetUrl())) {
                 // A cached request is shared; every loader that completes holds one cache
                 // reference.
-                var req = UnityWebRequestCache.Instance.GetObject(dirInfo.path);
+                var req = UnityWebRequestCache.Instance.GetObject(dirInfo.GetUrl());
                 OnComplete(req);
                 return;
             }
@@ -90,9 +90,9 @@ namespace EF.Loader {
                 t.Dispose();
                 return;
             }
-            UnityWebRequestCache.Instance.Retain(dirInfo.path, t);
+            UnityWebRequestCache.Instance.Retain(dirInfo.GetUrl(), t);
             onDispose += () => {
-                UnityWebRequestCache.Instance.Release(dirInfo.path);
+                UnityWebRequestCache.Instance.Release(dirInfo.GetUrl());
             };
             if (onComplete != null) {
                 onComplete(t);
