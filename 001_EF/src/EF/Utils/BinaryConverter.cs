@@ -40,11 +40,9 @@ namespace EF.Utils
             switch (bytes.Length)
             {
                 case 1:
-                    ret = bytes[0];
-                    break;
+                    return bytes[0];
                 case 2:
-                    ret = System.BitConverter.ToInt16(bytes, 0);
-                    break;
+                    return IPAddress.NetworkToHostOrder(System.BitConverter.ToInt16(bytes, 0));
                 case 4:
                     ret = System.BitConverter.ToInt32(bytes, 0);
                     break;

@@ -47,10 +47,12 @@ namespace EF.Utils
         {
             var n = path.Length - 1;
             var point = Vector3.zero;
+            float binomial = 1;
             for (var i = 0; i < path.Length; i++)
             {
-                Vector3 item = Mathf.Pow(1 - percentage, n - i) * Mathf.Pow(percentage, i) * path[i];
+                Vector3 item = binomial * Mathf.Pow(1 - percentage, n - i) * Mathf.Pow(percentage, i) * path[i];
                 point += item;
+                binomial = binomial * (n - i) / (i + 1);
             }
             return point;
         }
