@@ -10,11 +10,11 @@ using Xunit;
 public class BazaDanychTests : IDisposable
 {
     private readonly string oldDir = Directory.GetCurrentDirectory();
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "baza-" + Guid.NewGuid().ToString("N"));
 
     public BazaDanychTests()
     {
         // BazaDanych.db is relative to the working directory: each test gets a fresh one.
-        var dir = Path.Combine(Path.GetTempPath(), "baza-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Directory.SetCurrentDirectory(dir);
     }
@@ -24,6 +24,7 @@ public class BazaDanychTests : IDisposable
         // Pooled connections keep the old directory's file open under the same connection string.
         SqliteConnection.ClearAllPools();
         Directory.SetCurrentDirectory(oldDir);
+        Directory.Delete(dir, true);
     }
 
     private static Osoba Jan() => new Osoba

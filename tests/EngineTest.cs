@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -27,6 +28,11 @@ public abstract class EngineTest : IDisposable
 
     public virtual void Dispose()
     {
+        foreach (var dir in tempDirs)
+        {
+            try { Directory.Delete(dir, true); }
+            catch (IOException) { }
+        }
         UnityEngine.Object.Destroy(host);
         Console.SetOut(oldOut);
         Console.SetError(oldError);
@@ -51,10 +57,14 @@ public abstract class EngineTest : IDisposable
         }
     }
 
-    protected static string TempDir()
+    private readonly List<string> tempDirs = new List<string>();
+
+    /// <summary>A new folder, deleted with the test.</summary>
+    protected string TempDir()
     {
         var dir = Path.Combine(Path.GetTempPath(), "ef-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
+        tempDirs.Add(dir);
         return dir;
     }
 }

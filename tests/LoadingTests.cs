@@ -11,11 +11,12 @@ using Xunit;
 
 public class LoadingTests : EngineTest
 {
-    private readonly string persistent = TempDir();
+    private readonly string persistent;
     private readonly string name = "t" + Guid.NewGuid().ToString("N");
 
     public LoadingTests()
     {
+        persistent = TempDir();
         Configs.IsRemote = false;
         Configs.persistentDataPath = persistent;
     }

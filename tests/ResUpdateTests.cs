@@ -8,12 +8,14 @@ using Xunit;
 
 public class ResUpdateTests : EngineTest
 {
-    private readonly string persistent = TempDir(), streaming = TempDir();
+    private readonly string persistent, streaming;
     private readonly Dictionary<string, string> served = new Dictionary<string, string>();
     private readonly TestServer server;
 
     public ResUpdateTests()
     {
+        persistent = TempDir();
+        streaming = TempDir();
         server = new TestServer((path, body) => served.TryGetValue(path, out var text) ? Encoding.UTF8.GetBytes(text) : null);
         Configs.ResServerUrl = server.Url;
         Configs.persistentDataPath = persistent;
