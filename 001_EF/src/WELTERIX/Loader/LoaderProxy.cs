@@ -181,8 +181,8 @@ namespace EF.Loader {
         /// </summary>
         public void AddLoader(ResLoader loader) {
             AddLoaderOnDisposeEvent(loader);
-            // The test is on the same instance, not on an equal url, so only a loader added twice
-            // is counted as a duplicate.
+            // Contains compares by url (ResLoader.Equals), so a loader for a url that is already
+            // queued or running is counted as a duplicate.
             if (waitingloaders.Contains(loader) || runingLoaders.Contains(loader)) {
                 // Duplicates are keyed by GetUrl() but completion and dispose look them up by
                 // dirInfo.ToString(); the two strings must match for sharing to work.
