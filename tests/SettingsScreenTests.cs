@@ -86,5 +86,10 @@ public class SettingsScreenTests : EngineTest
         proxy.Destroy("login");
         Assert.Empty(proxy.list);
         Assert.Null(login.gameObject);
+
+        proxy.NavTo("Login");
+        RunUntil(() => proxy.curr == login);
+        Assert.Equal(new UIBase[] { login }, proxy.list);
+        Assert.NotNull(login.gameObject);
     }
 }

@@ -181,8 +181,14 @@ namespace UnityEngine
     {
         // The host may point these elsewhere.
         public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string persistentDataPath { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EF");
+        // Like the engine's, the folder exists when it is read.
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(persistentData); return persistentData; }
+            set => persistentData = value;
+        }
+        private static string persistentData =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "EF");
     }
 
     /// <summary>Kept in memory for the run.</summary>

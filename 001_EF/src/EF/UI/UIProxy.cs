@@ -107,6 +107,7 @@ namespace EF.UI {
             } else {
                 ui.OnDestroy();
                 list.Remove(ui);
+                if (curr == ui) curr = list.Count > 0 ? list[list.Count - 1] : null;
 
                 // The remaining current screen's order is recalculated, because the count of
                 // active screens has changed.
