@@ -27,7 +27,7 @@ namespace EF.BazaDanych {
                 return -1;
 
             _baza.Osoby.Add(osoba);
-            _baza.Adresy.Add(osoba.Adres);
+            if (osoba.Adres != null) _baza.Adresy.Add(osoba.Adres);
             _baza.SaveChanges();
             return osoba.Id;
         }
