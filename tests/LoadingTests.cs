@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using EF.Config;
 using EF.Loader;
@@ -132,6 +133,14 @@ public class LoadingTests : EngineTest
         GOLoader.Instance.Dispose(guid);
         Assert.False(ObjectCache.Instance.ContainsObject("ui/main.ab"));
         Assert.False(ABCache.Instance.ContainsObject("ui/main.ab"));
+
+        // A bundle still loading when its loader is disposed is unloaded, not kept.
+        int loaded = AssetBundle.GetAllLoadedAssetBundles().Count();
+        var late = new ABResLoader(new DirInfo("ui/late.ab", "", ResLoader.LoaderType.AB), Zip(("a.txt", "a")));
+        late.Load();
+        late.Dispose();
+        Frames(2);
+        Assert.Equal(loaded, AssetBundle.GetAllLoadedAssetBundles().Count());
     }
 
     [Fact]
@@ -218,6 +227,30 @@ public class LoadingTests : EngineTest
         proxy.AddLoader(b);
         RunUntil(() => { proxy.Update(); return first != null && second != null; });
         Assert.Same(first, second);
+
+        // Loaders that fail free their slots.
+        int failed = 0;
+        for (int i = 0; i < 2; i++)
+        {
+            var missing = new CountingLoader(new DirInfo("q/none" + i + ".txt", root, ResLoader.LoaderType.FILE));
+            missing.onFailed += () => failed++;
+            proxy.AddLoader(missing);
+        }
+        RunUntil(() => { proxy.Update(); return failed == 2; });
+        CountingLoader.started = 0;
+        proxy.AddLoader(new CountingLoader(new DirInfo("q/1.txt", root, ResLoader.LoaderType.FILE)));
+        proxy.Update();
+        Assert.Equal(1, CountingLoader.started);
+
+        // Disposing the queue disposes every loader in it, running and waiting.
+        for (int i = 0; i < 4; i++)
+        {
+            loaders.Add(new CountingLoader(new DirInfo("q/gone" + i + ".txt", root, ResLoader.LoaderType.FILE)));
+            proxy.AddLoader(loaders[i]);
+        }
+        proxy.Update();
+        proxy.OnDispose();
+        Assert.All(loaders, loader => Assert.True(loader.isDisposed));
     }
 
     [Fact]

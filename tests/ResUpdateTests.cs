@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using EF.Config;
+using EF.Loader;
 using EF.Version;
 using UnityEngine;
 using Xunit;
@@ -32,17 +35,17 @@ public class ResUpdateTests : EngineTest
 
     private string Local(string path) => Path.Combine(persistent, path);
 
-    /// <summary>The file's text, or null while it is missing (the update writes on worker threads).</summary>
+    /// <summary>The file's text, or null when it is missing.</summary>
     private string Read(string path)
     {
         try { return File.ReadAllText(Local(path)); }
         catch (IOException) { return null; }
     }
 
-    private bool Run()
+    private bool Run(Action atComplete = null)
     {
         bool complete = false;
-        ResUpdate.Instance.onComplete = () => complete = true;
+        ResUpdate.Instance.onComplete = () => { complete = true; atComplete?.Invoke(); };
         ResUpdate.Instance.Initialize();
         RunUntil(() => complete);
         return complete;
@@ -56,11 +59,15 @@ public class ResUpdateTests : EngineTest
         File.WriteAllText(Path.Combine(streaming, "old.txt"), "obs");
         served["version.txt"] = "version:2\na.txt:new:3:100\nb.txt:b:1:100\nc.txt:c:1:200\n";
         served["a.txt"] = "new";
-        served["b.txt"] = "b";
+        // Large enough to be still on its way to the disk if it were written in the background.
+        var big = new string('b', 1 << 23);
+        served["b.txt"] = big;
 
-        Run();
-        // The file in the streaming assets and newer on the server is the server's.
-        RunUntil(() => Read("b.txt") == "b" && Read("a.txt") == "new");
+        string a = null, b = null;
+        Run(() => (a, b) = (Read("a.txt"), Read("b.txt")));
+        // The files are written when the update completes; the file in the streaming assets and
+        // newer on the server is the server's.
+        Assert.Equal(("new", big.Length), (a, b?.Length));
         Assert.False(File.Exists(Local("old.txt")));
         Assert.False(File.Exists(Local("c.txt")));
         var local = new ResVersion(File.ReadAllText(Local("version.txt")));
@@ -71,6 +78,43 @@ public class ResUpdateTests : EngineTest
         Run();
         Assert.Equal(requests, server.Requests.Count);
         Assert.Equal(ResUpdateStatus.Complete, ResUpdate.Instance.status);
+    }
+
+    [Fact]
+    public void FirstRunCopyStoppedHalfwayIsMadeAgain()
+    {
+        File.WriteAllText(Path.Combine(streaming, "version.txt"), "version:1\na.txt:old:3:100\n");
+        File.WriteAllText(Path.Combine(streaming, "a.txt"), "old");
+        served["version.txt"] = "version:1\na.txt:old:3:100\n";
+        ResUpdate.Instance.Initialize();
+        RunUntil(() => LogLines.Any(l => l.StartsWith("content ")));
+        // The game stops once the streaming version file is read, before a.txt is copied, and
+        // starts again.
+        ResLoaderProxy.Instance.Initialize(10);
+        ResUpdate.Instance.localVersion = null;
+        Run();
+        Assert.Equal("old", Read("a.txt"));
+    }
+
+    [Fact]
+    public void FirstRunWithNothingToCopyCompletes()
+    {
+        File.WriteAllText(Path.Combine(streaming, "version.txt"), "version:1\n");
+        served["version.txt"] = "version:1\n";
+        Run();
+        Assert.Equal("version:1\n", Read("version.txt"));
+    }
+
+    [Fact]
+    public void FailedRemoteVersionRaisesOnFailed()
+    {
+        File.WriteAllText(Local("version.txt"), "version:1\n");
+        // Nothing answers on the server's port any more.
+        server.Dispose();
+        bool failed = false;
+        ResUpdate.Instance.onFailed = () => failed = true;
+        ResUpdate.Instance.Initialize();
+        RunUntil(() => failed);
     }
 
     [Fact]

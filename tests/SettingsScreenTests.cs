@@ -86,6 +86,9 @@ public class SettingsScreenTests : EngineTest
         proxy.Destroy("login");
         Assert.Empty(proxy.list);
         Assert.Null(login.gameObject);
+        // Going back with no screen open closes nothing and throws nothing.
+        proxy.NavBack();
+        Assert.Null(proxy.curr);
 
         proxy.NavTo("Login");
         RunUntil(() => proxy.curr == login);

@@ -34,7 +34,8 @@ public class UtilityTests : EngineTest
     {
         var e = new EByte(7);
         e.WriteInt(0x01020304).WriteShort(-2).WriteString("héllo").WriteFloat(1.5f).WriteIntArray(new[] { 9, 10 }).WriteByteArray(new byte[] { 3 });
-        var plain = e.Bytes().Take(e.getPosition()).ToArray();
+        var plain = e.Bytes();
+        Assert.Equal(e.getPosition(), plain.Length);
         Assert.Equal(new byte[] { 7, 4, 3, 2, 1, 0xFE, 0xFF }, plain.Take(7));
         var read = new EByte(plain);
         Assert.Equal(7, read.ReadByte());
@@ -43,6 +44,7 @@ public class UtilityTests : EngineTest
         Assert.Equal((9, 10), (read.ReadInt(), read.ReadInt()));
         Assert.Equal(new byte[] { 3 }, read.ReadByteArray());
         Assert.True(read.isEnd());
+        Assert.Equal(plain, read.Bytes());
 
         var package = e.Package();
         var head = new EByte(package);
@@ -78,7 +80,11 @@ public class UtilityTests : EngineTest
         Assert.Equal(new[] { "a.txt" }, found);
 
         var copy = Path.Combine(TempDir(), "copy");
-        FileUtil.CopyFolder(copy, src, path => path.EndsWith(".skip"));
+        // A source path relative to the working directory.
+        var oldDir = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Path.GetDirectoryName(src));
+        try { FileUtil.CopyFolder(copy, Path.GetFileName(src), path => path.EndsWith(".skip")); }
+        finally { Directory.SetCurrentDirectory(oldDir); }
         Assert.True(File.Exists(Path.Combine(copy, "a.txt")));
         Assert.False(File.Exists(Path.Combine(copy, "sub", "b.skip")));
         var moved = Path.Combine(TempDir(), "moved");
@@ -150,7 +156,7 @@ public class UtilityTests : EngineTest
 
         Assert.Equal("abcd", "a".StringConcat("b", "c", "d"));
         Assert.Equal("a12", "a".StringConcat(1, 2));
-        Assert.Equal("abc", "\u00ef\u00bb\u00bfabc".Utf8WithoutBOM());
+        Assert.Equal("abc", Encoding.UTF8.GetString(new byte[] { 0xEF, 0xBB, 0xBF, (byte)'a', (byte)'b', (byte)'c' }).Utf8WithoutBOM());
         Assert.Equal("abc", "abc".Utf8WithoutBOM());
     }
 

@@ -37,9 +37,9 @@ public static class StringExtension
     #region 判断文件的编码类型
 
     /// <summary>
-    /// UTF8 BOM 的3个字节
+    /// UTF8 BOM 的3个字节 (EF BB BF), read as UTF-8: the one char U+FEFF
     /// </summary>
-    private static char[] BOM = new char[]{(char)0xef, (char)0xbb, (char)0xbf};
+    private static char[] BOM = new char[]{(char)0xfeff};
 
     public static string Utf8WithoutBOM(this string origin)
     {
@@ -48,7 +48,7 @@ public static class StringExtension
         {
             sb.Append(BOM[i]);
         }
-        if (origin.StartsWith(sb.ToString()))
+        if (origin.StartsWith(sb.ToString(), StringComparison.Ordinal))
         {
             return origin.Substring(BOM.Length);
         }

@@ -27,7 +27,8 @@ namespace UnityEngine
     public class AssetBundleCreateRequest : AsyncOperation
     {
         internal AssetBundle bundle;
-        public AssetBundle assetBundle => isDone ? bundle : null;
+        // Like the engine's, reading it before isDone waits for the bundle (here made at once).
+        public AssetBundle assetBundle => bundle;
     }
 
     public class AssetBundleRequest : AsyncOperation
@@ -116,6 +117,9 @@ namespace UnityEngine
     {
         private Dictionary<string, byte[]> entries;
         private readonly List<Object> loaded = new List<Object>();
+        private static readonly List<AssetBundle> all = new List<AssetBundle>();
+
+        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => all.Where(b => b != null).ToArray();
 
         public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
         {
@@ -133,6 +137,7 @@ namespace UnityEngine
                 }
             }
             catch (InvalidDataException) { bundle = null; }
+            if (bundle != null) all.Add(bundle);
             return new AssetBundleCreateRequest { bundle = bundle };
         }
 

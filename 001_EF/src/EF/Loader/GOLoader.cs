@@ -38,10 +38,10 @@ namespace EF.Loader {
         public string LoadFromResources(string path, Callback<Object> onSuccessed, Callback onFailed) {
             LInfo("LoadFromResources ", path);
 
-            // Resources paths have no extension, so everything from the first dot onward is
-            // removed. For example, "Login.ab" becomes "Login".
+            // Resources paths have no extension, so the extension is removed. For example,
+            // "Login.ab" becomes "Login".
             var dirInfo = new DirInfo {
-                path = path.Split('.')[0],
+                path = System.IO.Path.ChangeExtension(path, null),
             };
 
             var resourceResLoader = new ResourceResLoader(dirInfo, 0);

@@ -111,6 +111,8 @@ namespace EF.Loader
                     OnComplete(req);
                 }
             }
+            // A failed request is not kept: a retry makes a new one.
+            if (!string.IsNullOrEmpty(req.error)) req.Dispose();
         }
 
         public void OnComplete(UnityWebRequest t)

@@ -27,7 +27,7 @@ namespace EF.Loader
         {
             DirInfo dirInfo = new DirInfo()
             {
-                path = path.Split('.')[0],
+                path = System.IO.Path.ChangeExtension(path, null),
             };
             ResourceResLoader loader = new ResourceResLoader(dirInfo, 0);
             loader.onComplete += (obj) =>

@@ -28,15 +28,19 @@ namespace EF.Loader
         {
             DirInfo dirInfo = new DirInfo()
             {
-                path = path.Split('.')[0],
+                path = System.IO.Path.ChangeExtension(path, null),
             };
             ResourceResLoader loader = new ResourceResLoader(dirInfo, 0);
             loader.onComplete += (obj) =>
             {
                 TextAsset t = obj as TextAsset;
-                // A null cast is only logged; the t.text call below then throws.
-                if (t == null) Error("TextLoader.LoadFromResources() option as TextAsset is null ", path);
-                if (onSuccessed != null)
+                // A null cast is logged and fails the load.
+                if (t == null)
+                {
+                    Error("TextLoader.LoadFromResources() option as TextAsset is null ", path);
+                    if (onFailed != null) onFailed();
+                }
+                else if (onSuccessed != null)
                 {
                     onSuccessed(t.text);
                     onSuccessed = null;

@@ -14,6 +14,8 @@ namespace EF.Loader
         private byte[] bytes;
         
         private int coroutineId;
+
+        private Texture2D tex;
         
         public TextureResLoader(DirInfo dir, byte[] bytes)
         {
@@ -41,13 +43,17 @@ namespace EF.Loader
         {
             // The starting size is a placeholder; LoadImage resizes the texture to the image's own
             // size.
-            Texture2D tex = new Texture2D(50, 50);
+            tex = new Texture2D(50, 50);
             bool isSuccess = tex.LoadImage(bytes);
             // LoadImage has already decoded the bytes synchronously before this yield, which only
             // delays the callback by one frame.
             yield return tex;
             if (isSuccess) OnComplete(tex);
-            else OnFailed();
+            else
+            {
+                UnityEngine.Object.Destroy(tex);
+                OnFailed();
+            }
         }
 
         public void OnComplete(Texture2D t)
@@ -79,6 +85,8 @@ namespace EF.Loader
             Debug("TextureResLoader.OnDispose() " + dirInfo.GetUrl());
             base.Dispose();
             CoroutineProxy.Instance.Stop(coroutineId);
+            // A texture decoded but not yet handed on is destroyed with the stopped coroutine.
+            if (!isDone && tex != null) UnityEngine.Object.Destroy(tex);
         }
 
         public override void OnFailed()

@@ -51,6 +51,7 @@ namespace EF.Loader
                     OnFailed();
                 }
             }
+            if (!string.IsNullOrEmpty(www.error)) www.Dispose();
         }
 
         public void OnComplete(WWW t)

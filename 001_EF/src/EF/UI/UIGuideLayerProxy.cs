@@ -6,6 +6,6 @@ namespace EF.UI {
     /// </summary>
     public class UIGuideLayerProxy : UIProxy {
 
-        public static readonly UIOverLayerProxy Instance = new UIOverLayerProxy();
+        public static readonly UIGuideLayerProxy Instance = new UIGuideLayerProxy();
     }
 }

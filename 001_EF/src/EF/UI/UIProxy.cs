@@ -79,10 +79,9 @@ namespace EF.UI {
         /// 回退到上一个导航UI
         /// </summary>
         public void NavBack() {
-            // When one screen or none is open, going back closes everything. curr must not be null
-            // at this point.
+            // When one screen or none is open, going back closes everything.
             if (list.Count <= 1) {
-                curr.OnDestroy();
+                if (curr != null) curr.OnDestroy();
                 curr = null;
                 list.Clear();
                 return;

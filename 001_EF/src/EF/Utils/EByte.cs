@@ -225,7 +225,7 @@ namespace EF.Utils
 
         public byte[] Bytes()
         {
-            return ms.GetBuffer();
+            return ms.ToArray();
         }
 
         public byte[] Package()

@@ -103,7 +103,8 @@ namespace EF.Utils
         {
             DeleteFolder(des);
             CreatFolder(des);
-            int cut = src.Length + 1;
+            // Pack gives full names, so the source's full path is cut off.
+            int cut = Path.GetFullPath(src).Length + 1;
             VoidDelegate<string> callback = (str) =>
             {
                 string tempStr = str.Substring(cut);
@@ -117,7 +118,7 @@ namespace EF.Utils
         {
             DeleteFolder(des);
             CreatFolder(des);
-            int cut = src.Length + 1;
+            int cut = Path.GetFullPath(src).Length + 1;
             VoidDelegate<string> callback = (str) =>
             {
                 if (del != null && del(str)) return;

@@ -42,7 +42,7 @@ namespace EF.Utils
 
         IEnumerator Post(string url, byte[] bytes, Callback<long, string> onComplete)
         {
-            var req = new UnityWebRequest(url, "Post");
+            var req = new UnityWebRequest(url, UnityWebRequest.kHttpVerbPOST);
             req.downloadHandler = new DownloadHandlerBuffer();
             req.uploadHandler = new UploadHandlerRaw(bytes);
             while (!req.isDone)
@@ -56,6 +56,7 @@ namespace EF.Utils
                 if (!string.IsNullOrEmpty(req.error))
                     Error(req.error);
             }
+            req.Dispose();
         }
     }
 }

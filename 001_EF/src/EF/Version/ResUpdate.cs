@@ -163,10 +163,8 @@ namespace EF.Version
                         downloadProgress = currDownloadFileSize / downloadTotalSize;
                         LInfo("downloadProgress " , downloadProgress);
                         byte[] bytes = req.downloadHandler.data;
-                        ThreadPool.QueueUserWorkItem(delegate (object prama)
-                        {
-                            FileUtil.PasteFile(savePath, bytes);
-                        });
+                        // Written here, before the local version lists it.
+                        FileUtil.PasteFile(savePath, bytes);
 
                         //对本地资源版本文件更新
                         localVersion.UpdateResInfo(path, remote);
@@ -185,7 +183,7 @@ namespace EF.Version
 
                     };
                     
-                    HttpLoader.Instance.HttpGetAsync(path , 5, -1  , callback);
+                    HttpLoader.Instance.HttpGetAsync(path , 5, -1  , callback, OnFailed);
                 }
             }
         }
@@ -251,7 +249,7 @@ namespace EF.Version
 
         public void OnFailed()
         {
-            LInfo("更新完成");
+            LInfo("更新失败");
             if (onFailed != null)
             {
                 onFailed();
@@ -291,7 +289,7 @@ namespace EF.Version
                 }
             };
 
-            HttpLoader.Instance.HttpGetAsync(Configs.RemoteVersionFileUrl , 5 , 3 ,cb);
+            HttpLoader.Instance.HttpGetAsync(Configs.RemoteVersionFileUrl , 5 , 3 ,cb, OnFailed);
         }
 
         /// <summary>
@@ -342,16 +340,16 @@ namespace EF.Version
                     {
                         byte[] bytes = req.downloadHandler.data;
                     
-                        ThreadPool.QueueUserWorkItem(delegate (object args)
-                        {
-                            FileUtil.PasteFile(savePath, bytes);
-                        });
+                        FileUtil.PasteFile(savePath, bytes);
                     
                         curr++;
                         copyDataProgress = (float)curr / resVer.data.Count;
                         LInfo("copyDataProgress " , copyDataProgress);
                         if (copyDataProgress == 1)
                         {
+                            // The local version file is written once every file is copied, so a copy
+                            // that stops halfway is made again at the next start.
+                            FileUtil.PasteFile(Configs.LocalVersionFileUrl, Encoding.UTF8.GetBytes(content));
                             onCopySuccessed();
                             onCopySuccessed = null;
                         }
@@ -362,6 +360,12 @@ namespace EF.Version
 
                 }
 
+                // Every entry was skipped: there is nothing to copy.
+                if (curr == resVer.data.Count)
+                {
+                    FileUtil.PasteFile(Configs.LocalVersionFileUrl, Encoding.UTF8.GetBytes(content));
+                    onCopySuccessed();
+                }
             };
             
             Callback onFailed = delegate ()
@@ -407,7 +411,6 @@ namespace EF.Version
                 string text = req.downloadHandler.text;
                 if (!string.IsNullOrEmpty(text))
                 {
-                    FileUtil.PasteFile(Configs.persistentDataPath + "/" + dirInfo.path, req.downloadHandler.data);
                     if (onSuccessed != null)
                     {
                         onSuccessed(text);

@@ -7,6 +7,7 @@ namespace EF.Loader {
     {
         byte[] bytes;
         private int coroutineId;
+        private AssetBundleCreateRequest req;
 
         public ABResLoader(DirInfo dir, byte[] bytes) {
             this.dirInfo = dir;
@@ -30,7 +31,7 @@ namespace EF.Loader {
         }
 
         IEnumerator LoadAsync() {
-            AssetBundleCreateRequest req = AssetBundle.LoadFromMemoryAsync(bytes);
+            req = AssetBundle.LoadFromMemoryAsync(bytes);
             while (!req.isDone) {
                 // Both the yield and the completion are inside the loop, so OnComplete runs once
                 // the request has finished.
@@ -43,12 +44,16 @@ namespace EF.Loader {
 
         /// <summary>
         /// A result that arrives after Dispose is unloaded along with its objects instead of being
-        /// cached.
+        /// cached; bytes that are no bundle fail the load.
         /// </summary>
         public void OnComplete(AssetBundle t) {
             isDone = true;
             if (isDisposed) {
-                t.Unload(true);
+                if (t != null) t.Unload(true);
+                return;
+            }
+            if (t == null) {
+                OnFailed();
                 return;
             }
             // Each successful load retains one cache reference and releases it when this loader is
@@ -68,6 +73,8 @@ namespace EF.Loader {
         {
             base.Dispose();
             MonoSingleton<CoroutineProxy>.Instance.Stop(coroutineId);
+            // A bundle still loading is waited for here and unloaded.
+            if (!isDone && req != null) OnComplete(req.assetBundle);
         }
 
         public override void OnFailed() {

@@ -132,8 +132,11 @@ namespace EF.Loader {
                     loaderType = LoaderType.FILE
                 };
                 var loader = new FileResLoader(dirInfo,1);
-                // Dependency bytes are used as they are, even when Config.Configs.IsRemote is set.
+                // Like the manifest and the prefab, dependency bytes are decoded when
+                // Config.Configs.IsRemote is set.
                 loader.onComplete += (bytes) => {
+                    if (Config.Configs.IsRemote)
+                        Templete.Singleton<Utils.EncryptUtil>.Instance.Encypt(ref bytes);
                     var abDir = dirInfo.Clone() as DirInfo;
                     abDir.loaderType = LoaderType.AB;
                     var abLoader = new ABResLoader(abDir, bytes);
@@ -197,9 +200,9 @@ namespace EF.Loader {
         }
 
         IEnumerator LoadPrefabAsync() {
-            // Builds the asset path from the bundle path's text before its first dot, e.g.
+            // Builds the asset path from the bundle path without its extension, e.g.
             // "ui/main.ab" gives "assets/resources/ui/main.prefab".
-            string prefabPath = "assets/resources/" + dirInfo.path.Split('.')[0] + ".prefab";
+            string prefabPath = "assets/resources/" + System.IO.Path.ChangeExtension(dirInfo.path, null) + ".prefab";
             var req = prefabAB.LoadAssetAsync(prefabPath);
             while (!req.isDone) {
                 yield return req;

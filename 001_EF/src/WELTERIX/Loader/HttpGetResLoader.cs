@@ -81,6 +81,8 @@ namespace EF.Loader {
                     OnComplete(req);// 完成加载完毕
                 }
             }
+            // A failed request is not kept: a retry makes a new one.
+            if (!string.IsNullOrEmpty(req.error)) req.Dispose();
         }
 
         public void OnComplete(UnityWebRequest t) {

@@ -50,8 +50,8 @@ namespace EF.Loader {
         }
 
         /// <summary>
-        /// Each started loader takes a running slot until its onComplete or onDispose removes it; a
-        /// loader that only fails keeps its slot.
+        /// Each started loader takes a running slot until its onComplete, onFailed or onDispose
+        /// removes it.
         /// </summary>
         private void PopLoader() {
             while (waitingloaders.Count > 0 && runingLoaders.Count < limit) {
@@ -101,7 +101,7 @@ namespace EF.Loader {
                 // The cast assumes every loader under this key is the same type as the one that
                 // finished.
                 var loader = sameLoaders[i] as FileResLoader;
-                Debug.LogError(key + " --------- "); 
+                Debug.Log(key + " --------- "); 
                 if (!loader.isDisposed) {
                     loader.OnComplete(bytes);
                 }
@@ -198,9 +198,10 @@ namespace EF.Loader {
 
         /// <summary>
         /// Every handler passes the result on to the duplicates first and then frees the running
-        /// slot.
+        /// slot; a failure frees the slot only.
         /// </summary>
         private void AddLoaderOnCompleteEvent(ResLoader loader) {
+            loader.onFailed += () => ListRemove(runingLoaders, loader);
             switch (loader.dirInfo.loaderType) {
                 case ResLoader.LoaderType.FILE:
                     var fileResLoader = loader as FileResLoader;
@@ -287,11 +288,12 @@ namespace EF.Loader {
         /// 注销数据
         /// </summary>
         public void OnDispose() {
-            for (int i = 0; i < waitingloaders.Count; i++) {
-                waitingloaders[i].Dispose();
+            // Each Dispose removes its loader from these lists, so copies are walked.
+            foreach (var loader in waitingloaders.ToArray()) {
+                loader.Dispose();
             }
-            for (int i = 0; i < runingLoaders.Count; i++) {
-                runingLoaders[i].Dispose();
+            foreach (var loader in runingLoaders.ToArray()) {
+                loader.Dispose();
             }
             duplicateLoaders.Clear();
         }
