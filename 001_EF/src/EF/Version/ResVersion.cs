@@ -28,37 +28,25 @@ namespace EF.Version
         private Dictionary<string, ResInfo> Parse(string content)
         {
             Dictionary<string, ResInfo> dictionary = new Dictionary<string, ResInfo>();
-            string[] array = content.Split(new char[]
-            {
-                '\n'
-            }, StringSplitOptions.RemoveEmptyEntries);
-            version = int.Parse(array[0].Split(new char[]
-            {
-                ':'
-            })[1]);
+            string[] lines = content.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            version = int.Parse(lines[0].Split(':')[1]);
 
 
-            for (int i = 1; i < array.Length; i++)
+            for (int i = 1; i < lines.Length; i++)
             {
-                if (string.IsNullOrEmpty(array[i]))
+                if (string.IsNullOrEmpty(lines[i]))
                     continue;
 
-                string[] array2 = array[i].Split(new char[]
-                {
-                    ':'
-                });
-                string key = array2[0].Replace('\\', '/');
-                string hash = array2[1];
-                int size = int.Parse(array2[2]);
-                string[] array3 = array2[3].Split(new char[]
-                {
-                    '|'
-                });
+                string[] fields = lines[i].Split(':');
+                string key = fields[0].Replace('\\', '/');
+                string hash = fields[1];
+                int size = int.Parse(fields[2]);
+                string[] moduleNames = fields[3].Split('|');
 
                 List<string> modules = new List<string>();
-                for (int j = 0; j < array3.Length; j++)
+                for (int j = 0; j < moduleNames.Length; j++)
                 {
-                    modules.Add(array3[j]);
+                    modules.Add(moduleNames[j]);
                 }
                 if (!dictionary.ContainsKey(key))
                 {
