@@ -16,7 +16,7 @@ namespace EF.UI {
         /// <summary>
         /// 正在显示的UI
         /// </summary>
-        private UIBase tmp;
+        private UIBase target;
 
         public UIProxy() {
             dict = new Dictionary<string, UIBase>();
@@ -47,17 +47,17 @@ namespace EF.UI {
 
             // Disposing a screen that is still loading cancels its load, so its callback never
             // pushes it onto the list.
-            if (tmp != null && tmp.isLoading) tmp.Dispose();
+            if (target != null && target.isLoading) target.Dispose();
             else {
                 if (curr != null && curr.setting.name == uiName) return;
             }
 
-            tmp = dict[uiName];
+            target = dict[uiName];
 
-            tmp.CreateUI(delegate() {
+            target.CreateUI(delegate() {
                 //如果已经打开过该页面，则关闭之前打开的页面
-                if (list.Contains(tmp)) {
-                    int index = list.FindIndex(delegate(UIBase it) { return tmp.Equals(it); });
+                if (list.Contains(target)) {
+                    int index = list.FindIndex(delegate(UIBase it) { return target.Equals(it); });
                     for (int i = list.Count - 1; i > index; i--) {
                         list[i].OnDestroy();
                         list.RemoveAt(i);
@@ -67,7 +67,7 @@ namespace EF.UI {
                 //退出当前显示的UI
                 if (curr != null) curr.OnExit();
 
-                curr = tmp;
+                curr = target;
 
                 if (!list.Contains(curr)) {
                     list.Add(curr);
@@ -167,7 +167,7 @@ namespace EF.UI {
 
         ///  销毁Proxy时候回调
         public void Dispose() {
-            if (tmp != null && tmp.isLoading) tmp.Dispose();
+            if (target != null && target.isLoading) target.Dispose();
             for (int i = list.Count - 1; i >= 0; i--) {
                 list[i].Dispose();
             }
