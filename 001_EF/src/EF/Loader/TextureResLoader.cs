@@ -3,7 +3,6 @@ using EF.Event;
 using EF.Templete;
 using UnityEngine;
 using Logger = Template.Logger;
-using Object = System.Object;
 
 namespace EF.Loader
 {
@@ -32,8 +31,7 @@ namespace EF.Loader
             Debug("TextureResLoader.Load() " + dirInfo.path);
             if (ObjectCache.Instance.ContainsObject(dirInfo.path))
             {
-                Object t = ObjectCache.Instance.GetObject(dirInfo.path);
-                OnComplete(t as Texture2D);
+                OnComplete(ObjectCache.Instance.GetObject(dirInfo.path) as Texture2D);
             }
             else
                 coroutineId = CoroutineProxy.Instance.Invoke(LoadAsync());

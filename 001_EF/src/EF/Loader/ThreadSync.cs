@@ -27,7 +27,6 @@ namespace EF.Loader {
             Callback callback = queue.Dequeue() as Callback;
             if (callback != null) {
                 callback();
-                callback = null;
             }
         }
 

@@ -22,9 +22,7 @@ namespace EF.Utils
 
         public static string ToString(byte[] bytes)
         {
-            string ret = "";
-
-            ret = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
+            string ret = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             if (string.IsNullOrEmpty(ret)) return ret;
             if (ret[0] == 0xfeff)
             {

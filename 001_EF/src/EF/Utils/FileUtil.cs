@@ -9,8 +9,7 @@ namespace EF.Utils
     {
         public static string TrimStart(string p)
         {
-            string temp = p.TrimStart('\\', '/');
-            return temp;
+            return p.TrimStart('\\', '/');
         }
 
         public static string AddFile3Preamble(string p)
@@ -70,8 +69,7 @@ namespace EF.Utils
 
         public static void CheckFolder(string des)
         {
-            string temp = Path.GetDirectoryName(des);
-            CreatFolder(temp);
+            CreatFolder(Path.GetDirectoryName(des));
         }
 
         public static void CreatFolder(string des)
@@ -205,8 +203,7 @@ namespace EF.Utils
         {
             if (File.Exists(url))
             {
-                byte[] bytes = File.ReadAllBytes(url);
-                return bytes;
+                return File.ReadAllBytes(url);
             }
             return null;
         }
@@ -215,14 +212,13 @@ namespace EF.Utils
         {
             long i = 1;
             foreach (byte b in Guid.NewGuid().ToByteArray())
-                i *= ((int)b + 1);
+                i *= (b + 1);
             return string.Format("{0:x}", i - DateTime.Now.Ticks);
         }
 
         public static string GenHash(byte[] bytes)
         {
-            byte[] temp = sHA1Managed.ComputeHash(bytes);
-            return BitConverter.ToString(temp).Replace("-", "");
+            return BitConverter.ToString(sHA1Managed.ComputeHash(bytes)).Replace("-", "");
         }
 
         public static float ByteToKb(float size)

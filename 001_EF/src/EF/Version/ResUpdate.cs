@@ -20,7 +20,7 @@ namespace EF.Version
         public Callback onFailed;
         public Callback onComplete;
         public Callback onClientObsolete;
-        public new Callback<Callback, float> onDownload;
+        public Callback<Callback, float> onDownload;
         
         public ResUpdateStatus status = ResUpdateStatus.None;
 
