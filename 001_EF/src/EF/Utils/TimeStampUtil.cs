@@ -9,11 +9,8 @@ namespace EF.Utils
     {
         public static double GetTimeSpanLocalTime()
         {
-            double datetimespan;
-            DateTime dt = DateTime.Now;
-            dt = dt.ToUniversalTime();
-            datetimespan = (dt.Ticks - 621355968000000000) / 10000000;
-            return datetimespan;
+            DateTime dt = DateTime.Now.ToUniversalTime();
+            return (dt.Ticks - DateTime.UnixEpoch.Ticks) / TimeSpan.TicksPerSecond;
         }
 
         public static double GetTimeStampTotalSecond(DateTime date)
@@ -29,9 +26,7 @@ namespace EF.Utils
         public static DateTime TimeStampToDate(double timeStamp)
         {
             //转为东八区时间
-            DateTime time = new  DateTime(1970, 1, 1);
-            time = time.AddSeconds(timeStamp + 28800);
-            return time;
+            return new DateTime(1970, 1, 1).AddSeconds(timeStamp + 28800);
         }
 
         public static string TimeStampToDateString(double timeStamp, string format= "y:m:d")
