@@ -79,7 +79,7 @@ namespace EF.Loader {
 
         public override void OnFailed() {
             base.OnFailed();
-            base.Error("ABResLoader.OnFailed() " + this.dirInfo.GetUrl());
+            Error("ABResLoader.OnFailed() " + this.dirInfo.GetUrl());
         }
     }
 }

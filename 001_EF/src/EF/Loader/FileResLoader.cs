@@ -11,8 +11,8 @@ namespace EF.Loader {
         public FileResLoader(DirInfo dir,int guid) {
             this.dirInfo = dir;
             this.guid = guid;
-            base.isDone = false;
-            base.isDisposed = false;
+            isDone = false;
+            isDisposed = false;
         }
 
         public Callback<byte[]> onComplete {
@@ -20,7 +20,7 @@ namespace EF.Loader {
         }
 
         public override void Load() {
-            if (base.isDisposed) return;
+            if (isDisposed) return;
             if (BytesCache.Instance.ContainsObject(dirInfo.path)) {
                 byte[] bytes = BytesCache.Instance.GetObject(dirInfo.path);
                 OnComplete(bytes);
@@ -72,7 +72,7 @@ namespace EF.Loader {
 
         public override void OnFailed()
         {
-            base.Error("FileResLoader.OnFailed() ", this.dirInfo.GetUrl());
+            Error("FileResLoader.OnFailed() ", this.dirInfo.GetUrl());
             base.OnFailed();
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EF.Config;
 using EF.Event;
-using EF.Loader;
 using EF.Utils;
 using UnityEngine;
 using EF.Templete;

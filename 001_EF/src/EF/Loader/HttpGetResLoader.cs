@@ -2,7 +2,6 @@ namespace EF.Loader {
     using System.Collections;
     using UnityEngine.Networking;
     using Event;
-    using Loader;
     using Templete;
 
     /// <summary>
@@ -40,16 +39,16 @@ namespace EF.Loader {
         }
 
         IEnumerator Get() {
-            base.Debug("GET ", dirInfo.GetUrl());
+            Debug("GET ", dirInfo.GetUrl());
             UnityWebRequest req = UnityWebRequest.Get(dirInfo.GetUrl());// 创建HTTP请求
             // UnityWebRequest.timeout is in seconds.
             req.timeout = timeout;// 设置超时时间 
             while (!req.isDone) {
                 yield return req.SendWebRequest();
-                if (req.isHttpError) base.Error("UnityWebRequest.isHttpError ", req.isHttpError, " url: ", dirInfo.GetUrl());
-                if (req.isNetworkError) base.Error("UnityWebRequest.isNetworkError " + req.isNetworkError, " url: ", dirInfo.GetUrl());
+                if (req.isHttpError) Error("UnityWebRequest.isHttpError ", req.isHttpError, " url: ", dirInfo.GetUrl());
+                if (req.isNetworkError) Error("UnityWebRequest.isNetworkError " + req.isNetworkError, " url: ", dirInfo.GetUrl());
                 if (!string.IsNullOrEmpty(req.error)) {
-                    base.Error(req.error + " url: " + dirInfo.GetUrl());
+                    Error(req.error + " url: " + dirInfo.GetUrl());
                     // 请求超时重试
                     if (req.error.Equals("Request timeout")) {
                         // A budget of -1 retries forever, since it is never decremented.
@@ -105,7 +104,7 @@ namespace EF.Loader {
         public override void OnFailed()
         {
             base.OnFailed();
-            base.Error("HttpGetResLoader.OnFailed() " + this.dirInfo.GetUrl());
+            Error("HttpGetResLoader.OnFailed() " + this.dirInfo.GetUrl());
         }
 
         public override void Dispose()
